@@ -1,0 +1,159 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Entity.Core;
+using System.Linq;
+using System.Web;
+using System.ComponentModel.DataAnnotations;
+
+namespace OnlineVoting.Models
+{
+    public class Userclass : IUsers
+    {
+        public void saveData(User u)
+        {
+            using (var db = new databaseEntities1())
+            {
+                try
+               {
+                    db.Users.Add(u);
+                    db.SaveChanges();
+
+                }
+                catch { }
+            }
+
+        }
+        public bool IsLoggedIn(User u)
+        {
+            using (var db = new databaseEntities1())
+            {
+                if (db.Users.Where(m => m.name == u.name && m.password == u.password).Select(m => new { name = m.name }).ToList().Count > 0)
+                    return true;
+                else
+                    return false;
+            }
+        }
+        public List<string> getCreatedPanels(string name)
+        {
+            using(var db = new databaseEntities1())
+            {
+                var list=db.admins.Where(m => m.Admin_Id == name).Select(m => m.Panel_Id).ToList();
+                return list;
+            }
+        }
+        public List<string> getRegisteredPanels(string name)
+        {
+            using (var db = new databaseEntities1())
+            {
+                var list = db.Voters.Where(m => m.Voter_Id == name).Select(m => m.Panel_Id).ToList();
+                return list;
+            }
+        }
+        public List<string> getAllPanels(string name)
+        {
+            using (var db = new databaseEntities1())
+            {
+                var createdlist = db.admins.Select(m => m.Panel_Id).ToList();
+                var votedIdslist = db.Voters.Where(m => m.Voter_Id == name).Select(m => m.Panel_Id).ToList();
+                foreach(string x in votedIdslist)
+                {
+                    createdlist.Remove(x);
+                }
+                return createdlist;
+            }
+        }
+        public List<Candidate> getPanelsCandidates(string panel)
+        {
+            using (var db = new databaseEntities1())
+            {
+                var q = db.Candidates.Where(a => a.Panel_Id == panel);
+                List<Candidate> list = q.ToList();
+                return list;
+            }
+        }
+        public List<string> getPanelsVoters(string panel)
+        {
+            using (var db = new databaseEntities1())
+            {
+                var list = db.Voters.Where(m => m.Panel_Id == panel).Select(m => m.Voter_Id).ToList();
+                return list;
+            }
+        }
+        public void RequestRegister(RegistrationRequest reg)
+        {
+            using (var db = new databaseEntities1())
+            {
+                try
+                {
+                    db.RegistrationRequests.Add(reg);
+                    db.SaveChanges();
+                }
+                catch { }
+            }
+           
+        }
+        public List<string> getAdminsRequest(string panel)
+        {
+            using(var db = new databaseEntities1())
+            {
+                var list = db.RegistrationRequests.Where(m => m.Panel_Id == panel && m.AppliedFor=="candidate").Select(m => m.Registerer_Id).ToList();
+                return list;
+            }
+        }
+        public List<string> getRequestedCandidates(string panel)
+        {
+            using (var db = new databaseEntities1())
+            {
+                var list = db.RegistrationRequests.Where(m => m.Panel_Id == panel && m.AppliedFor=="candidate").Select(m => m.Registerer_Id).ToList();
+                return list;
+            }
+        }
+        public List<string> getRequestedVoters(string panel)
+        {
+            using (var db = new databaseEntities1())
+            {
+                var list = db.RegistrationRequests.Where(m => m.Panel_Id == panel && m.AppliedFor == "voter").Select(m => m.Registerer_Id).ToList();
+                return list;
+            }
+        }
+        
+
+    }
+    public class RegistrationRequest
+    {
+        public string Panel_Id { get; set; }
+        public string Registerer_Id { get; set; }
+        public string AppliedFor { get; set; }
+    }
+    public class User
+    {
+        [Required(ErrorMessage = "Name Required")]
+        public string name { get; set; }
+        [Required(ErrorMessage = "Password Required")]
+        public string password { get; set; }
+        public string CNIC { get; set; }
+    }
+    public class Voter
+    {
+        public string Panel_Id { get; set; }
+        public string Voter_Id { get; set; }
+        public bool Cast_status { get; set; }
+        public System.DateTime Election_Date { get; set; }
+    }
+
+    public interface IUsers
+    {
+        void saveData(User u);
+        bool IsLoggedIn(User u);
+        List<string>getCreatedPanels(string name);
+        List<string> getRegisteredPanels(string name);
+        List<string> getAllPanels(string name);
+        List<Candidate> getPanelsCandidates(string panel);
+        List<string> getPanelsVoters(string panel);
+        void RequestRegister(RegistrationRequest reg);
+        List<string> getAdminsRequest(string panel);
+        List<string> getRequestedCandidates(string panel);
+        List<string> getRequestedVoters(string panel);
+        
+    }
+}
