@@ -133,6 +133,17 @@ namespace OnlineVoting.Models
         public string password { get; set; }
         public string CNIC { get; set; }
     }
+    public class admin
+    {
+        public string Admin_Id { get; set; }
+        public string Panel_Id { get; set; }
+    }
+    public class Candidate
+    {
+        public string Panel_Id { get; set; }
+        public string Candidate_Id { get; set; }
+        public int? Result { get; set; }
+    }
     public class Voter
     {
         public string Panel_Id { get; set; }

@@ -1,0 +1,1 @@
+<%@ Application Inherits="OnlineVoting.MvcApplication" Language="C#" %>
