@@ -82,9 +82,10 @@ namespace OnlineVoting.Controllers
         public ActionResult Success(User u)
         {
             user.saveData(u);
-            return Redirect("~/Home/Login");
+            return Redirect("~/Home/LogIn");
         }
 
+        [ValidateInput(false)]
         public ActionResult LogIn(User u)
         {
 
@@ -105,7 +106,7 @@ namespace OnlineVoting.Controllers
         public ActionResult LogOff()
         {
             Session.RemoveAll();
-            return Redirect("~/Home/Login");
+            return Redirect("~/Home/LogIn");
         }
         public ActionResult createPanel(admin a)
         {
@@ -167,7 +168,7 @@ namespace OnlineVoting.Controllers
                 {
                 }
             }
-            return Redirect("~/Home/CreatedPanels");
+            return Redirect("~/Home/CreatedPanels?panel=" + panel);
         }
 
         public ActionResult ignoreCandidate(string name, string panel)
@@ -181,7 +182,7 @@ namespace OnlineVoting.Controllers
                 }
                 catch { }
             }
-            return Redirect("~/Home/CreatedPanels");
+            return Redirect("~/Home/CreatedPanels?panel=" + panel);
         }
 
         public ActionResult saveVoter(string name,string panel)
@@ -205,7 +206,7 @@ namespace OnlineVoting.Controllers
                 {
                 }
             }
-            return Redirect("~/Home/CreatedPanels");
+            return Redirect("~/Home/CreatedPanels?panel=" + panel);
         }
 
 
@@ -220,7 +221,7 @@ namespace OnlineVoting.Controllers
                 }
                 catch { }
             }
-            return Redirect("~/Home/CreatedPanels");
+            return Redirect("~/Home/CreatedPanels?panel=" + panel);
         }
         public string castVote(string Candidate_Id,string panel)
         {
