@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Routing;
@@ -55,6 +56,204 @@ namespace OnlineVoting.Tests
         {
             var result = Assert.IsType<RedirectResult>(home.LogIn(new User { name = "admin", password = "<ADMIN_PASSWORD>" }));
             Assert.Equal("~/Home/adminPanel", result.Url);
+        }
+
+        void As(string name) => session["user"] = name;
+
+        T Bag<T>(string key) => (T)home.ViewData[key];
+
+        static T Db<T>(Func<databaseEntities1, T> read)
+        {
+            using (var db = new databaseEntities1())
+                return read(db);
+        }
+
+        static void Change(Action<databaseEntities1> change)
+        {
+            using (var db = new databaseEntities1())
+            {
+                change(db);
+                db.SaveChanges();
+            }
+        }
+
+        // Panel P of ann, with bob approved as candidate and cat as voter.
+        void PanelWithCandidateAndVoter()
+        {
+            As("ann");
+            home.createPanel(new admin { Panel_Id = "P" });
+            As("bob");
+            home.RequestRegister("P", "candidate");
+            As("cat");
+            home.RequestRegister("P", "voter");
+            home.saveCandidate("bob", "P");
+            home.saveVoter("cat", "P");
+        }
+
+        [Fact]
+        public void LogOffClearsSession()
+        {
+            As("ann");
+            Assert.Equal("~/Home/LogIn", Assert.IsType<RedirectResult>(home.LogOff()).Url);
+            Assert.Empty(session);
+        }
+
+        [Fact]
+        public void CreatePanelStoresItWithSessionUserAsAdmin()
+        {
+            As("ann");
+            home.createPanel(new admin { Panel_Id = "P" });
+            var panel = Db(db => db.admins.Single());
+            Assert.Equal(new[] { "P", "ann" }, new[] { panel.Panel_Id, panel.Admin_Id });
+        }
+
+        [Fact]
+        public void HallListsCreatedAndVotedPanelsAndLeavesVotedOutOfTheOthers()
+        {
+            As("ann");
+            home.createPanel(new admin { Panel_Id = "Mine" });
+            home.RequestRegister("Voted", "voter");
+            As("bob");
+            home.createPanel(new admin { Panel_Id = "Voted" });
+            home.createPanel(new admin { Panel_Id = "Other" });
+            home.saveVoter("ann", "Voted");
+            As("ann");
+            home.Hall();
+            Assert.Equal(new[] { "Mine" }, Bag<List<string>>("createdpanels"));
+            Assert.Equal(new[] { "Voted" }, Bag<List<string>>("registeredpanels"));
+            Assert.Equal(new[] { "Mine", "Other" }, Bag<List<string>>("allpanels"));
+        }
+
+        [Fact]
+        public void RequestsAreListedByWhatTheyApplyFor()
+        {
+            As("bob");
+            home.RequestRegister("P", "candidate");
+            As("cat");
+            home.RequestRegister("P", "voter");
+            home.CreatedPanels("P");
+            Assert.Equal(new[] { "bob" }, Bag<List<string>>("candidatesRequest"));
+            Assert.Equal(new[] { "cat" }, Bag<List<string>>("votersRequest"));
+            Assert.Equal(new[] { "bob" }, new Userclass().getAdminsRequest("P"));
+        }
+
+        [Fact]
+        public void SaveCandidateMakesCandidateAndVoterAndRemovesRequest()
+        {
+            As("bob");
+            home.RequestRegister("P", "candidate");
+            Assert.Equal("~/Home/CreatedPanels?panel=P", Assert.IsType<RedirectResult>(home.saveCandidate("bob", "P")).Url);
+            Assert.Equal("bob", Db(db => db.Candidates.Single(c => c.Panel_Id == "P").Candidate_Id));
+            Assert.Equal("bob", Db(db => db.Voters.Single(v => v.Panel_Id == "P").Voter_Id));
+            Assert.Equal(0, Db(db => db.RegistrationRequests.Count()));
+        }
+
+        [Fact]
+        public void SaveVoterMakesVoterOnlyAndRemovesRequest()
+        {
+            As("cat");
+            home.RequestRegister("P", "voter");
+            home.saveVoter("cat", "P");
+            Assert.Equal("cat", Db(db => db.Voters.Single(v => v.Panel_Id == "P").Voter_Id));
+            Assert.Equal(0, Db(db => db.Candidates.Count() + db.RegistrationRequests.Count()));
+        }
+
+        [Fact]
+        public void IgnoreRemovesTheRequestOnly()
+        {
+            As("bob");
+            home.RequestRegister("P", "candidate");
+            As("cat");
+            home.RequestRegister("P", "voter");
+            home.ignoreCandidate("bob", "P");
+            home.ignoreVoter("cat", "P");
+            Assert.Equal(0, Db(db => db.RegistrationRequests.Count() + db.Candidates.Count() + db.Voters.Count()));
+        }
+
+        [Fact]
+        public void RegisteredAndAllPanelsShowVotersAndCandidates()
+        {
+            PanelWithCandidateAndVoter();
+            home.RegisteredPanels("P");
+            Assert.Equal(new[] { "bob", "cat" }, Bag<List<string>>("voters"));
+            Assert.Equal("bob", Bag<List<Candidate>>("candidates").Single().Candidate_Id);
+            home.AllPanels("P");
+            Assert.Equal(new[] { "bob", "cat" }, Bag<List<string>>("voters"));
+            Assert.Equal("bob", Bag<List<Candidate>>("candidates").Single().Candidate_Id);
+        }
+
+        [Fact]
+        public void SetElectionDateTakesTwoToFifteenDaysAhead()
+        {
+            PanelWithCandidateAndVoter();
+            Change(db => { db.Voters.First().Cast_status = true; db.Candidates.First().Result = 5; });
+            var date = DateTime.Today.AddDays(3).ToString("yyyy-MM-dd");
+            Assert.Equal("Election will be held on " + date, home.setElectionDate(date, "P"));
+            Assert.All(Db(db => db.Voters.ToList()), v => Assert.Equal(DateTime.Today.AddDays(3), v.Election_Date));
+            Assert.Equal(0, Db(db => db.Voters.Count(v => v.Cast_status)));
+            Assert.Equal(0, Db(db => db.Candidates.Single().Result));
+            Assert.Equal("Invalid date", home.setElectionDate(DateTime.Today.AddDays(1).ToString("yyyy-MM-dd"), "P"));
+            Assert.Equal("Invalid date", home.setElectionDate(DateTime.Today.AddDays(30).ToString("yyyy-MM-dd"), "P"));
+            Assert.Equal("Invalid Date", home.setElectionDate("soon", "P"));
+        }
+
+        [Fact]
+        public void CastVoteCountsOnceAndOnlyOnTheElectionDay()
+        {
+            PanelWithCandidateAndVoter();
+            home.setElectionDate(DateTime.Today.AddDays(3).ToString("yyyy-MM-dd"), "P");
+            Change(db => db.Voters.Single(v => v.Voter_Id == "cat").Election_Date = DateTime.Today);
+            Assert.Equal("1", home.castVote("bob", "P"));
+            Assert.Equal("0", home.castVote("bob", "P"));
+            As("bob");
+            Assert.Equal("0", home.castVote("bob", "P"));
+            Assert.Equal(1, Db(db => db.Candidates.Single().Result));
+        }
+
+        [Fact]
+        public void AdminPanelListsPanelsAndUsers()
+        {
+            home.Success(new User { name = "ann", password = "pw" });
+            As("ann");
+            home.createPanel(new admin { Panel_Id = "P" });
+            home.adminPanel();
+            Assert.Equal("P", Bag<List<admin>>("allPanels").Single().Panel_Id);
+            Assert.Equal("ann", Bag<List<User>>("allUsers").Single().name);
+        }
+
+        [Fact]
+        public void RemovePanelAsAdminRemovesItsCandidatesVotersAndRequests()
+        {
+            PanelWithCandidateAndVoter();
+            As("dan");
+            home.RequestRegister("P", "voter");
+            home.createPanel(new admin { Panel_Id = "Q" });
+            home.removePanelAsAdmin("P");
+            Assert.Equal("Q", Db(db => db.admins.Single().Panel_Id));
+            Assert.Equal(0, Db(db => db.Candidates.Count() + db.Voters.Count() + db.RegistrationRequests.Count()));
+        }
+
+        [Fact]
+        public void RemoveUserAsAdminRemovesItsPanelsCandidaciesVotesAndRequests()
+        {
+            home.Success(new User { name = "ann", password = "pw" });
+            home.Success(new User { name = "bob", password = "pw" });
+            PanelWithCandidateAndVoter();
+            As("bob");
+            home.RequestRegister("R", "voter");
+            home.createPanel(new admin { Panel_Id = "Q" });
+            home.removeUserAsAdmin("bob");
+            Assert.Equal("ann", Db(db => db.Users.Single().name));
+            Assert.Equal("P", Db(db => db.admins.Single().Panel_Id));
+            Assert.Equal("cat", Db(db => db.Voters.Single().Voter_Id));
+            Assert.Equal(0, Db(db => db.Candidates.Count() + db.RegistrationRequests.Count()));
+        }
+
+        [Fact]
+        public void AboutAndContactGiveTheirMessage()
+        {
+            Assert.Equal("Your application description page.", Assert.IsType<ViewResult>(home.About()).ViewData["Message"]);
+            Assert.Equal("Your contact page.", Assert.IsType<ViewResult>(home.Contact()).ViewData["Message"]);
         }
     }
 }
