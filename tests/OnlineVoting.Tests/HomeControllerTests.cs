@@ -77,15 +77,20 @@ namespace OnlineVoting.Tests
             }
         }
 
+        void BobAndCatAskToJoinP()
+        {
+            As("bob");
+            home.RequestRegister("P", "candidate");
+            As("cat");
+            home.RequestRegister("P", "voter");
+        }
+
         // Panel P of ann, with bob approved as candidate and cat as voter.
         void PanelWithCandidateAndVoter()
         {
             As("ann");
             home.createPanel(new admin { Panel_Id = "P" });
-            As("bob");
-            home.RequestRegister("P", "candidate");
-            As("cat");
-            home.RequestRegister("P", "voter");
+            BobAndCatAskToJoinP();
             home.saveCandidate("bob", "P");
             home.saveVoter("cat", "P");
         }
@@ -127,10 +132,7 @@ namespace OnlineVoting.Tests
         [Fact]
         public void RequestsAreListedByWhatTheyApplyFor()
         {
-            As("bob");
-            home.RequestRegister("P", "candidate");
-            As("cat");
-            home.RequestRegister("P", "voter");
+            BobAndCatAskToJoinP();
             home.CreatedPanels("P");
             Assert.Equal(new[] { "bob" }, Bag<List<string>>("candidatesRequest"));
             Assert.Equal(new[] { "cat" }, Bag<List<string>>("votersRequest"));
@@ -161,10 +163,7 @@ namespace OnlineVoting.Tests
         [Fact]
         public void IgnoreRemovesTheRequestOnly()
         {
-            As("bob");
-            home.RequestRegister("P", "candidate");
-            As("cat");
-            home.RequestRegister("P", "voter");
+            BobAndCatAskToJoinP();
             home.ignoreCandidate("bob", "P");
             home.ignoreVoter("cat", "P");
             Assert.Equal(0, Db(db => db.RegistrationRequests.Count() + db.Candidates.Count() + db.Voters.Count()));
