@@ -31,6 +31,7 @@ namespace OnlineVoting.Controllers
         }
         public ActionResult Hall()
         {
+            if (Session["user"] == null) return Redirect("~/Home/LogIn");
             ViewBag.Message = "Your Logged in Hall Page.";
             ViewBag.createdpanels= user.getCreatedPanels(Session["user"].ToString());
             ViewBag.registeredpanels=user.getRegisteredPanels(Session["user"].ToString());
@@ -81,7 +82,7 @@ namespace OnlineVoting.Controllers
         
         public ActionResult Success(User u)
         {
-            user.saveData(u);
+            if (!user.saveData(u)) return View("Register");
             return Redirect("~/Home/LogIn");
         }
 
@@ -92,6 +93,7 @@ namespace OnlineVoting.Controllers
             bool condition = user.IsLoggedIn(u);
             if (u.name == "admin" && u.password=="<ADMIN_PASSWORD>")
             {
+                Session["admin"] = u.name;
                 return Redirect("~/Home/adminPanel");
             }
             else if (condition)
@@ -125,6 +127,7 @@ namespace OnlineVoting.Controllers
 
         public ActionResult RequestRegister(string panel, string appliedas)
         {
+            if (Session["user"] == null) return Redirect("~/Home/LogIn");
             using (databaseEntities1 d = new databaseEntities1())
             {
                 RegistrationRequest r = new RegistrationRequest();
@@ -138,6 +141,7 @@ namespace OnlineVoting.Controllers
 
         public ActionResult saveCandidate(string name, string panel)
         {
+            if (!ownsPanel(panel)) return Redirect("~/Home/Hall");
             using (databaseEntities1 d = new databaseEntities1())
             {
                 try
@@ -152,7 +156,7 @@ namespace OnlineVoting.Controllers
                     Candidate c = new Candidate();
                     c.Panel_Id = panel;
                     c.Candidate_Id = name;
-                    c.Result = null;
+                    c.Result = 0;
                     try
                     {
                         d.Candidates.Add(c);
@@ -173,6 +177,7 @@ namespace OnlineVoting.Controllers
 
         public ActionResult ignoreCandidate(string name, string panel)
         {
+            if (!ownsPanel(panel)) return Redirect("~/Home/Hall");
             using (databaseEntities1 d = new databaseEntities1())
             {
                 try
@@ -187,6 +192,7 @@ namespace OnlineVoting.Controllers
 
         public ActionResult saveVoter(string name,string panel)
         {
+            if (!ownsPanel(panel)) return Redirect("~/Home/Hall");
             using (databaseEntities1 d = new databaseEntities1())
             {
                 try
@@ -212,6 +218,7 @@ namespace OnlineVoting.Controllers
 
         public ActionResult ignoreVoter(string name, string panel)
         {
+            if (!ownsPanel(panel)) return Redirect("~/Home/Hall");
             using (databaseEntities1 d = new databaseEntities1())
             {
                 try
@@ -226,11 +233,12 @@ namespace OnlineVoting.Controllers
         public string castVote(string Candidate_Id,string panel)
         {
             string result = "";
-            string voter = Session["user"].ToString();
+            string voter = (string)Session["user"];
 
             try
             {
                 using (databaseEntities1 d = new databaseEntities1())
+                using (var t = d.Database.BeginTransaction(System.Data.IsolationLevel.Serializable))
                 {
                     var v = d.Voters.Where(w => w.Panel_Id == panel && w.Voter_Id== voter).First();
                     DateTime Election_Date = v.Election_Date;
@@ -243,6 +251,7 @@ namespace OnlineVoting.Controllers
                             c.Result += 1;
                             result = "" + c.Result;
                             d.SaveChanges();
+                            t.Commit();
                         }
                         else
                             result = "" + 0;
@@ -263,6 +272,7 @@ namespace OnlineVoting.Controllers
         public  string setElectionDate(string date, string panel)
         {
             string result;
+            if (!ownsPanel(panel)) return "";
             try
             {
 
@@ -302,6 +312,7 @@ namespace OnlineVoting.Controllers
         }
 
         public ActionResult adminPanel() {
+            if (Session["admin"] == null) return Redirect("~/Home/LogIn");
 
             using (databaseEntities1 db = new databaseEntities1()) {
                 var admins = db.admins.Select(s => s);
@@ -313,6 +324,7 @@ namespace OnlineVoting.Controllers
                 return View();}
                
         public ActionResult removePanelAsAdmin(string panel) {
+                if (Session["admin"] == null) return Redirect("~/Home/LogIn");
                 using (databaseEntities1 db = new databaseEntities1()) {
                     var admins = db.admins.Where(a => a.Panel_Id == panel).Select(a => a);
                     foreach (admin a in admins) {
@@ -339,6 +351,7 @@ namespace OnlineVoting.Controllers
 
 
         public ActionResult removeUserAsAdmin(string User) {
+            if (Session["admin"] == null) return Redirect("~/Home/LogIn");
            
                 using (databaseEntities1 db = new databaseEntities1())
                 {
@@ -368,6 +381,11 @@ namespace OnlineVoting.Controllers
             
 
             return Redirect("~/Home/adminPanel");
+        }
+
+        bool ownsPanel(string panel)
+        {
+            return Session["user"] != null && user.getCreatedPanels(Session["user"].ToString()).Contains(panel);
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity.Core;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Web;
 using System.ComponentModel.DataAnnotations;
 
@@ -9,25 +10,34 @@ namespace OnlineVoting.Models
 {
     public class Userclass : IUsers
     {
-        public void saveData(User u)
+        public bool saveData(User u)
         {
             using (var db = new databaseEntities1())
             {
                 try
                {
+                    var salt = new byte[16];
+                    using (var random = RandomNumberGenerator.Create()) random.GetBytes(salt);
+                    u.password = hash(u.password, salt);
                     db.Users.Add(u);
                     db.SaveChanges();
-
+                    return true;
                 }
-                catch { }
+                catch { return false; }
             }
 
+        }
+        static string hash(string password, byte[] salt)
+        {
+            if (password == null) return null;
+            using (var pbkdf2 = new Rfc2898DeriveBytes(password, salt, 10000, HashAlgorithmName.SHA256))
+                return Convert.ToBase64String(salt) + ":" + Convert.ToBase64String(pbkdf2.GetBytes(32));
         }
         public bool IsLoggedIn(User u)
         {
             using (var db = new databaseEntities1())
             {
-                if (db.Users.Where(m => m.name == u.name && m.password == u.password).Select(m => new { name = m.name }).ToList().Count > 0)
+                if (db.Users.Where(m => m.name == u.name).Select(m => m.password).ToList().Count(p => p == hash(u.password, Convert.FromBase64String(p.Split(':')[0]))) > 0)
                     return true;
                 else
                     return false;
@@ -154,7 +164,7 @@ namespace OnlineVoting.Models
 
     public interface IUsers
     {
-        void saveData(User u);
+        bool saveData(User u);
         bool IsLoggedIn(User u);
         List<string>getCreatedPanels(string name);
         List<string> getRegisteredPanels(string name);

@@ -38,6 +38,8 @@ namespace OnlineVoting.Tests
         public void RegisteredUserLogsInToHall()
         {
             home.Success(new User { name = "alice", password = "pw", CNIC = "1" });
+            Assert.NotEqual("pw", Db(db => db.Users.Single().password));
+            Assert.IsType<ViewResult>(home.Success(new User { name = "alice", password = "other" }));
             var result = Assert.IsType<RedirectResult>(home.LogIn(new User { name = "alice", password = "pw" }));
             Assert.Equal("~/Home/Hall", result.Url);
             Assert.Equal("alice", session["user"]);
@@ -54,11 +56,12 @@ namespace OnlineVoting.Tests
         [Fact]
         public void AdminLogsInToAdminPanel()
         {
-            var result = Assert.IsType<RedirectResult>(home.LogIn(new User { name = "admin", password = "<ADMIN_PASSWORD>" }));
-            Assert.Equal("~/Home/adminPanel", result.Url);
+            Assert.Equal("~/Home/adminPanel", Assert.IsType<RedirectResult>(AsAdmin()).Url);
         }
 
         void As(string name) => session["user"] = name;
+
+        ActionResult AsAdmin() => home.LogIn(new User { name = "admin", password = "<ADMIN_PASSWORD>" });
 
         T Bag<T>(string key) => (T)home.ViewData[key];
 
@@ -77,20 +80,22 @@ namespace OnlineVoting.Tests
             }
         }
 
-        void BobAndCatAskToJoinP()
+        // Panel P of ann, asked to join by bob as candidate and cat as voter; ann is logged in.
+        void BobAndCatAskToJoinAnnsP()
         {
+            As("ann");
+            home.createPanel(new admin { Panel_Id = "P" });
             As("bob");
             home.RequestRegister("P", "candidate");
             As("cat");
             home.RequestRegister("P", "voter");
+            As("ann");
         }
 
         // Panel P of ann, with bob approved as candidate and cat as voter.
         void PanelWithCandidateAndVoter()
         {
-            As("ann");
-            home.createPanel(new admin { Panel_Id = "P" });
-            BobAndCatAskToJoinP();
+            BobAndCatAskToJoinAnnsP();
             home.saveCandidate("bob", "P");
             home.saveVoter("cat", "P");
         }
@@ -115,6 +120,7 @@ namespace OnlineVoting.Tests
         [Fact]
         public void HallListsCreatedAndVotedPanelsAndLeavesVotedOutOfTheOthers()
         {
+            Assert.Equal("~/Home/LogIn", Assert.IsType<RedirectResult>(home.Hall()).Url);
             As("ann");
             home.createPanel(new admin { Panel_Id = "Mine" });
             home.RequestRegister("Voted", "voter");
@@ -132,7 +138,7 @@ namespace OnlineVoting.Tests
         [Fact]
         public void RequestsAreListedByWhatTheyApplyFor()
         {
-            BobAndCatAskToJoinP();
+            BobAndCatAskToJoinAnnsP();
             home.CreatedPanels("P");
             Assert.Equal(new[] { "bob" }, Bag<List<string>>("candidatesRequest"));
             Assert.Equal(new[] { "cat" }, Bag<List<string>>("votersRequest"));
@@ -142,28 +148,31 @@ namespace OnlineVoting.Tests
         [Fact]
         public void SaveCandidateMakesCandidateAndVoterAndRemovesRequest()
         {
+            BobAndCatAskToJoinAnnsP();
             As("bob");
-            home.RequestRegister("P", "candidate");
+            home.saveCandidate("bob", "P");
+            Assert.Equal(0, Db(db => db.Candidates.Count()));
+            As("ann");
             Assert.Equal("~/Home/CreatedPanels?panel=P", Assert.IsType<RedirectResult>(home.saveCandidate("bob", "P")).Url);
             Assert.Equal("bob", Db(db => db.Candidates.Single(c => c.Panel_Id == "P").Candidate_Id));
             Assert.Equal("bob", Db(db => db.Voters.Single(v => v.Panel_Id == "P").Voter_Id));
-            Assert.Equal(0, Db(db => db.RegistrationRequests.Count()));
+            Assert.Equal("cat", Db(db => db.RegistrationRequests.Single().Registerer_Id));
         }
 
         [Fact]
         public void SaveVoterMakesVoterOnlyAndRemovesRequest()
         {
-            As("cat");
-            home.RequestRegister("P", "voter");
+            BobAndCatAskToJoinAnnsP();
             home.saveVoter("cat", "P");
             Assert.Equal("cat", Db(db => db.Voters.Single(v => v.Panel_Id == "P").Voter_Id));
-            Assert.Equal(0, Db(db => db.Candidates.Count() + db.RegistrationRequests.Count()));
+            Assert.Equal(0, Db(db => db.Candidates.Count()));
+            Assert.Equal("bob", Db(db => db.RegistrationRequests.Single().Registerer_Id));
         }
 
         [Fact]
         public void IgnoreRemovesTheRequestOnly()
         {
-            BobAndCatAskToJoinP();
+            BobAndCatAskToJoinAnnsP();
             home.ignoreCandidate("bob", "P");
             home.ignoreVoter("cat", "P");
             Assert.Equal(0, Db(db => db.RegistrationRequests.Count() + db.Candidates.Count() + db.Voters.Count()));
@@ -187,6 +196,10 @@ namespace OnlineVoting.Tests
             PanelWithCandidateAndVoter();
             Change(db => { db.Voters.First().Cast_status = true; db.Candidates.First().Result = 5; });
             var date = DateTime.Today.AddDays(3).ToString("yyyy-MM-dd");
+            As("bob");
+            Assert.Equal("", home.setElectionDate(date, "P"));
+            Assert.Equal(5, Db(db => db.Candidates.Single().Result));
+            As("ann");
             Assert.Equal("Election will be held on " + date, home.setElectionDate(date, "P"));
             Assert.All(Db(db => db.Voters.ToList()), v => Assert.Equal(DateTime.Today.AddDays(3), v.Election_Date));
             Assert.Equal(0, Db(db => db.Voters.Count(v => v.Cast_status)));
@@ -201,12 +214,19 @@ namespace OnlineVoting.Tests
         {
             PanelWithCandidateAndVoter();
             home.setElectionDate(DateTime.Today.AddDays(3).ToString("yyyy-MM-dd"), "P");
+            As("dan");
+            home.RequestRegister("P", "candidate");
+            As("ann");
+            home.saveCandidate("dan", "P");
             Change(db => db.Voters.Single(v => v.Voter_Id == "cat").Election_Date = DateTime.Today);
-            Assert.Equal("1", home.castVote("bob", "P"));
-            Assert.Equal("0", home.castVote("bob", "P"));
+            session.Clear();
+            Assert.Equal("", home.castVote("dan", "P"));
+            As("cat");
+            Assert.Equal("1", home.castVote("dan", "P"));
+            Assert.Equal("0", home.castVote("dan", "P"));
             As("bob");
-            Assert.Equal("0", home.castVote("bob", "P"));
-            Assert.Equal(1, Db(db => db.Candidates.Single().Result));
+            Assert.Equal("0", home.castVote("dan", "P"));
+            Assert.Equal(1, Db(db => db.Candidates.Single(c => c.Candidate_Id == "dan").Result));
         }
 
         [Fact]
@@ -215,6 +235,8 @@ namespace OnlineVoting.Tests
             home.Success(new User { name = "ann", password = "pw" });
             As("ann");
             home.createPanel(new admin { Panel_Id = "P" });
+            Assert.Equal("~/Home/LogIn", Assert.IsType<RedirectResult>(home.adminPanel()).Url);
+            AsAdmin();
             home.adminPanel();
             Assert.Equal("P", Bag<List<admin>>("allPanels").Single().Panel_Id);
             Assert.Equal("ann", Bag<List<User>>("allUsers").Single().name);
@@ -227,6 +249,9 @@ namespace OnlineVoting.Tests
             As("dan");
             home.RequestRegister("P", "voter");
             home.createPanel(new admin { Panel_Id = "Q" });
+            home.removePanelAsAdmin("P");
+            Assert.Equal(2, Db(db => db.admins.Count()));
+            AsAdmin();
             home.removePanelAsAdmin("P");
             Assert.Equal("Q", Db(db => db.admins.Single().Panel_Id));
             Assert.Equal(0, Db(db => db.Candidates.Count() + db.Voters.Count() + db.RegistrationRequests.Count()));
@@ -241,6 +266,7 @@ namespace OnlineVoting.Tests
             As("bob");
             home.RequestRegister("R", "voter");
             home.createPanel(new admin { Panel_Id = "Q" });
+            AsAdmin();
             home.removeUserAsAdmin("bob");
             Assert.Equal("ann", Db(db => db.Users.Single().name));
             Assert.Equal("P", Db(db => db.admins.Single().Panel_Id));
