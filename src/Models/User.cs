@@ -47,16 +47,14 @@ namespace OnlineVoting.Models
         {
             using(var db = new databaseEntities1())
             {
-                var list=db.admins.Where(m => m.Admin_Id == name).Select(m => m.Panel_Id).ToList();
-                return list;
+                return db.admins.Where(m => m.Admin_Id == name).Select(m => m.Panel_Id).ToList();
             }
         }
         public List<string> getRegisteredPanels(string name)
         {
             using (var db = new databaseEntities1())
             {
-                var list = db.Voters.Where(m => m.Voter_Id == name).Select(m => m.Panel_Id).ToList();
-                return list;
+                return db.Voters.Where(m => m.Voter_Id == name).Select(m => m.Panel_Id).ToList();
             }
         }
         public List<string> getAllPanels(string name)
@@ -76,17 +74,14 @@ namespace OnlineVoting.Models
         {
             using (var db = new databaseEntities1())
             {
-                var q = db.Candidates.Where(a => a.Panel_Id == panel);
-                List<Candidate> list = q.ToList();
-                return list;
+                return db.Candidates.Where(a => a.Panel_Id == panel).ToList();
             }
         }
         public List<string> getPanelsVoters(string panel)
         {
             using (var db = new databaseEntities1())
             {
-                var list = db.Voters.Where(m => m.Panel_Id == panel).Select(m => m.Voter_Id).ToList();
-                return list;
+                return db.Voters.Where(m => m.Panel_Id == panel).Select(m => m.Voter_Id).ToList();
             }
         }
         public void RequestRegister(RegistrationRequest reg)
@@ -106,24 +101,21 @@ namespace OnlineVoting.Models
         {
             using(var db = new databaseEntities1())
             {
-                var list = db.RegistrationRequests.Where(m => m.Panel_Id == panel && m.AppliedFor=="candidate").Select(m => m.Registerer_Id).ToList();
-                return list;
+                return db.RegistrationRequests.Where(m => m.Panel_Id == panel && m.AppliedFor=="candidate").Select(m => m.Registerer_Id).ToList();
             }
         }
         public List<string> getRequestedCandidates(string panel)
         {
             using (var db = new databaseEntities1())
             {
-                var list = db.RegistrationRequests.Where(m => m.Panel_Id == panel && m.AppliedFor=="candidate").Select(m => m.Registerer_Id).ToList();
-                return list;
+                return db.RegistrationRequests.Where(m => m.Panel_Id == panel && m.AppliedFor=="candidate").Select(m => m.Registerer_Id).ToList();
             }
         }
         public List<string> getRequestedVoters(string panel)
         {
             using (var db = new databaseEntities1())
             {
-                var list = db.RegistrationRequests.Where(m => m.Panel_Id == panel && m.AppliedFor == "voter").Select(m => m.Registerer_Id).ToList();
-                return list;
+                return db.RegistrationRequests.Where(m => m.Panel_Id == panel && m.AppliedFor == "voter").Select(m => m.Registerer_Id).ToList();
             }
         }
         
